@@ -392,9 +392,9 @@ namespace launcher
             if (estimatedEndTime > currentTime)
             {
                 TimeSpan timeRemaining = estimatedEndTime - currentTime;
-                // Only the hours, minutes and seconds parts are used, so a 1 day 2 hour estimate
-                // shows as "2 hours". An end time already past sends nothing.
-                int hours = timeRemaining.Hours;
+                // Hours are the total hours, so a 1 day 2 hour estimate shows as "26 hours". An end
+                // time already past sends nothing.
+                int hours = (int)timeRemaining.TotalHours;
                 int minutes = timeRemaining.Minutes;
                 int seconds = timeRemaining.Seconds;
                 remainingTime = $"{hours} hours {minutes} minutes {seconds} seconds ";
@@ -411,9 +411,9 @@ namespace launcher
                 // For example, 50 of 200 bytes gives 25.
                 if (downloadOperation.TotalBytesToReceive != null)
                 {
-                    double percentComplete = Math.Round(((double)downloadOperation.BytesReceived / (double)downloadOperation.TotalBytesToReceive) * 100, 2);
-                    // The percentage is rounded to two decimals and then truncated, so 99.996
-                    // rounds to 100 and is reported as 100.
+                    double percentComplete = ((double)downloadOperation.BytesReceived / (double)downloadOperation.TotalBytesToReceive) * 100;
+                    // The percentage is truncated, so 99.996 is reported as 99: 100 only once every
+                    // byte has arrived.
                     obj["downloadPercent"] = (int)percentComplete;
 
                      if (percentComplete >= 100)
@@ -562,7 +562,7 @@ namespace launcher
         public async Task SaveCookiesAsync(string filePath)
         {
             // Retrieve cookies for the base URL (adjust as needed)
-            var cookies = await webView.CoreWebView2.CookieManager.GetCookiesAsync("https://cysatra.example");
+            var cookies = await webView.CoreWebView2.CookieManager.GetCookiesAsync(AppOrigin);
             var cookieDataList = new List<CookieData>();
 
             foreach (var cookie in cookies)
