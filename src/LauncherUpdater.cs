@@ -10,6 +10,7 @@ namespace launcher
     {
         private const string FeedUrl = "https://cysatra.example/launcher";
 
+        private static UpdateManager? manager;
         private static bool running;
         private static bool downloaded;
 
@@ -22,8 +23,9 @@ namespace launcher
         public static void Start()
         {
             if (running || downloaded) return;
-            var manager = new UpdateManager(FeedUrl);
-            // A run from the build isn't installed and never updates.
+            // Made once, on the first navigation. A run from the build isn't installed and never
+            // updates.
+            manager ??= new UpdateManager(FeedUrl);
             if (!manager.IsInstalled) return;
             running = true;
             _ = Update(manager);
