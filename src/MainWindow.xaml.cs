@@ -78,15 +78,30 @@ namespace launcher
                 {
                     using var client = await listener.AcceptTcpClientAsync(cancel);
                     using var stream = client.GetStream();
-                    // A client that connects but sends nothing cannot hold the loop for more than
-                    // five seconds per read.
+                    // The async read ignores ReadTimeout, so a linked token gives up after five
+                    // seconds: a client that connects but sends nothing, such as a browser's spare
+                    // connection, cannot hold the loop longer than that.
                     stream.ReadTimeout = 5_000;
                     using var reader = new StreamReader(stream, Encoding.ASCII, false, 8192, leaveOpen: true);
+                    using var readTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancel);
+                    readTimeout.CancelAfter(5_000);
 
                     // Only the request line is read. In "GET /callback?ticket=..&state=..
                     // HTTP/1.1" the second space-separated part is the target, and an empty or
                     // short line leaves the target empty.
-                    string[] requestLine = (await reader.ReadLineAsync() ?? "").Split(' ');
+                    string? line;
+                    try
+                    {
+                        line = await reader.ReadLineAsync(readTimeout.Token);
+                    }
+                    catch (OperationCanceledException) when (!cancel.IsCancellationRequested)
+                    {
+                        line = null;
+                    }
+                    // A client that sent no line in time, or closed without one, gets no answer:
+                    // writing to a closed connection would fail and end the wait.
+                    if (line == null) continue;
+                    string[] requestLine = line.Split(' ');
                     string target = requestLine.Length >= 2 ? requestLine[1] : "";
                     string ticket = "";
                     bool ours = false;
@@ -526,7 +541,8 @@ namespace launcher
 
         private void LaunchGame()
         {
-            Process.Start("Z:\\Project Vortex - Build\\Windows\\ProjectVortex.exe");
+            // The game is started from the folder that it was installed to.
+            Process.Start(Path.Combine(INSTALL_PATH, "Windows", "ProjectVortex.exe"));
         }
 
         public void FileDialog()
@@ -553,10 +569,25 @@ namespace launcher
             }
         }
 
+        // The cookie save that the first close starts. The window closes only once it has ended.
+        private Task? cookieSave;
+
         private async void WindowBase_Closing(object sender, CancelEventArgs e)
         {
+            if (cookieSave?.IsCompleted == true) return;
+            // The close is cancelled until the cookies are written, then made again.
+            e.Cancel = true;
+            if (cookieSave != null) return;
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CysaTraLauncherData");
-            await SaveCookiesAsync(DATA_FOLDER + "\\cookies.json");
+            cookieSave = SaveCookiesAsync(DATA_FOLDER + "\\cookies.json");
+            try
+            {
+                await cookieSave;
+            }
+            finally
+            {
+                _ = Dispatcher.InvokeAsync(Close);
+            }
         }
 
         public async Task SaveCookiesAsync(string filePath)
