@@ -78,13 +78,13 @@ namespace launcher
                 {
                     using var client = await listener.AcceptTcpClientAsync(cancel);
                     using var stream = client.GetStream();
-                    // The async read ignores ReadTimeout, so a linked token gives up after five
-                    // seconds: a client that connects but sends nothing, such as a browser's spare
-                    // connection, cannot hold the loop longer than that.
+                    // The async read ignores ReadTimeout, so a linked token gives up after that
+                    // time: a client that connects but sends nothing, such as a browser's spare
+                    // connection, cannot hold the loop for more than five seconds.
                     stream.ReadTimeout = 5_000;
                     using var reader = new StreamReader(stream, Encoding.ASCII, false, 8192, leaveOpen: true);
                     using var readTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancel);
-                    readTimeout.CancelAfter(5_000);
+                    readTimeout.CancelAfter(stream.ReadTimeout);
 
                     // Only the request line is read. In "GET /callback?ticket=..&state=..
                     // HTTP/1.1" the second space-separated part is the target, and an empty or
