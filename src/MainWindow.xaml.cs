@@ -207,8 +207,7 @@ namespace launcher
         {
             InitializeComponent();
             _frmMain = this;
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CysaTraLauncherData");
-            DATA_FOLDER = folder;
+            DATA_FOLDER = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CysaTraLauncherData");
 
             SetupNativeHandlers();
 
@@ -234,10 +233,9 @@ namespace launcher
         {
             SetTitle(Title.ToUpper());
             // Set user data folder for cookies and stuff
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CysaTraLauncherData");
             // Gives WebView2 a fixed user data folder, so its profile lives in the same folder as
             // cookies.json.
-            var env = await CoreWebView2Environment.CreateAsync(null, folder);
+            var env = await CoreWebView2Environment.CreateAsync(null, DATA_FOLDER);
 
 
             await webView.EnsureCoreWebView2Async(env);
@@ -578,7 +576,6 @@ namespace launcher
             // The close is cancelled until the cookies are written, then made again.
             e.Cancel = true;
             if (cookieSave != null) return;
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CysaTraLauncherData");
             cookieSave = SaveCookiesAsync(DATA_FOLDER + "\\cookies.json");
             try
             {
