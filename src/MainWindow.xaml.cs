@@ -424,7 +424,7 @@ namespace launcher
                 // For example, 50 of 200 bytes gives 25.
                 if (downloadOperation.TotalBytesToReceive != null)
                 {
-                    double percentComplete = ((double)downloadOperation.BytesReceived / (double)downloadOperation.TotalBytesToReceive) * 100;
+                    double percentComplete = (downloadOperation.BytesReceived / (double)downloadOperation.TotalBytesToReceive) * 100;
                     // The percentage is truncated, so 99.996 is reported as 99: 100 only once every
                     // byte has arrived.
                     obj["downloadPercent"] = (int)percentComplete;
